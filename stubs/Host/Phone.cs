@@ -169,9 +169,12 @@ namespace CardCounters.Host
 			{
 				foreach (IGrouping<int, View> row in grid.Children.Where(child => child.IsVisible).GroupBy(Grid.GetRow).OrderBy(row => row.Key))
 				{
-					lines.Add(string.Join("  ", row.OrderBy(Grid.GetColumn).Select(child => ViewText(child, touchables)).Where(text => text != "")));
+					string rowText = string.Join("  ", row.OrderBy(Grid.GetColumn).Select(child => ViewText(child, touchables)).Where(text => text != ""));
+					if (rowText != "")
+					{
+						lines.Add(rowText);
+					}
 				}
-				lines.RemoveAll(line => line == "");
 				return;
 			}
 			string viewText = ViewText(element, touchables);
