@@ -190,13 +190,18 @@ namespace CardCounters.Host
 
 		string ViewText(Element element, List<View> touchables)
 		{
-			string text = (element as Label)?.Text ?? (element as Button)?.Text ?? "";
+			string text = TextOf(element);
 			int number = touchables.IndexOf(element as View) + 1;
 			if (number > 0 && CanTouch((View)element))
 			{
 				text = "[" + number + "] " + text;
 			}
 			return text;
+		}
+
+		static string TextOf(Element element)
+		{
+			return (element as Label)?.Text ?? (element as Button)?.Text ?? "";
 		}
 
 		//************ Platform services ********************/
@@ -253,7 +258,7 @@ namespace CardCounters.Host
 		/// </summary>
 		public SizeRequest GetNativeSize(VisualElement view, double widthConstraint, double heightConstraint)
 		{
-			string text = (view as Label)?.Text ?? (view as Button)?.Text ?? "";
+			string text = TextOf(view);
 			double fontSize = (view as Label)?.FontSize ?? (view as Button)?.FontSize ?? 14;
 			return new SizeRequest(new Size(Math.Min(widthConstraint, text.Length * fontSize * 0.6), fontSize * 1.2));
 		}
