@@ -182,7 +182,7 @@ namespace CardCounters
 			txtRound.Text = tempRound;
 
 			String tempTurns = await GetData("turns");
-			txtRound.Text = tempTurns;
+			txtTurns.Text = tempTurns;
 
 			string tempHandMultiplier = await GetData("handMultiplier");
 			txtMult.Text = tempHandMultiplier + "X";
@@ -648,8 +648,9 @@ namespace CardCounters
 			SetCustomFont("Antonio", cardSpace);
 
             var tapGestureRecognizer = new TapGestureRecognizer();
-            // Each tap reveals one card. Tapping a space that is out of play, or a card already in
-            // the hand, returns early. Note that numCardsSelected is counted before those checks.
+            // Each tap reveals one card. Tapping a space that is out of play, any space while three
+            // cards are drawn, or a card already in the hand, returns early. Note that
+            // numCardsSelected is counted before those checks.
             tapGestureRecognizer.Tapped += (s, e) => {
                 
                 numCardsSelected++;
@@ -667,6 +668,12 @@ namespace CardCounters
 					{
 						return;
 					}
+				// A full hand stays drawn until its cards are turned back or removed, so a tap
+				// before then draws no fourth card.
+				if (drawnCards.Count >= 3)
+				{
+					return;
+				}
 
 				Label myLabel = (Label)grid6x5.Children[gTappedSpaceInx];
 				myLabel.Text = gameCards[gTappedSpaceInx];
@@ -1951,7 +1958,7 @@ namespace CardCounters
 					}
 					string tappedSuit = drawnCards[inx].card.Substring(1, 1);
 					// Handle red cards vs. back cards
-					if (tappedSuit == "d" || tappedSuit == "h")
+					if (tappedSuit == "d" || tappedSuit == "h" || tappedSuit == "r")
 					{
 						myLabel.Style = (Style)Resources["StyleRedCardShowing"];
 						myLabel.TextColor = Color.Red;

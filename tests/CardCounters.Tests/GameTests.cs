@@ -91,8 +91,13 @@ namespace CardCounters.Tests
 			Game game = new Game();
 
 			int[] spaces = game.Hand(Hand21);
-			game.Answer("btnNoDontKeepCards");
+			game.WaitUntil(() => game.Shown("layoutValidCount"));
+			game.Click("btnNoDontKeepCards");
+			// A tap before the cards are back draws no fourth card
+			Assert.True(Game.phone.Touch(4));
+			game.WaitUntil(() => game.page.drawnCards.Count == 0);
 
+			Assert.Equal("4", game.Space(4).Text);
 			Assert.Equal("0", game.Text("txtScore"));
 			Assert.Equal(-1, game.page.handHistoryInx);
 			Assert.Equal("1X - next payout", game.Text("lblLine1"));
