@@ -2089,14 +2089,18 @@ namespace CardCounters
 
 		/// <summary>
 		/// Dismiss is used for recaps and for forced hands past the limit; the slot was already
-		/// recorded by the deferred action.
+		/// recorded by the deferred action. Only a forced hand's cards are removed from play: a
+		/// recap has no hand of its own.
 		/// </summary>
 		private void btnDismissValidCountDialog_Clicked(object sender, EventArgs e)
 		{
 			// This is used to dismiss the recap screen, it returns differently since we can be 'hung'
 			// on an end-of-round turn...
 			HideValidCountPopup(-1);
-			TurnCardsBackOver(500, 2);
+			if (gRecapOnly == false)
+			{
+				TurnCardsBackOver(500, 2);
+			}
 			if (handHistoryInx == maxHandHistoryInx)
 			{
 				DeferredAction(4, 500);

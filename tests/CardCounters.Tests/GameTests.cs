@@ -110,6 +110,7 @@ namespace CardCounters.Tests
 		{
 			Game game = new Game();
 
+			game.Hand("Ac", "Kd");
 			game.Click("btnShowHandHistory");
 
 			Assert.True(game.Shown("layoutValidCount"));
@@ -117,6 +118,12 @@ namespace CardCounters.Tests
 			Assert.False(game.Shown("btnYesKeepCards") || game.Shown("btnNoDontKeepCards"));
 			game.Click("btnDismissValidCountDialog");
 			Assert.False(game.Shown("layoutValidCount"));
+			// A third card drawn right after it stays in the hand and in play
+			game.page.gameCards[2] = "Qh";
+			Assert.True(Game.phone.Touch(3));
+			game.WaitUntil(() => game.Shown("layoutValidCount"));
+			Assert.Equal("21", game.Text("txtHandCount"));
+			Assert.True(game.page.gameCardsInPlay[2]);
 		}
 
 		[Fact]
