@@ -141,7 +141,6 @@ namespace CardCounters
 					dbconn.CreateTable<LocalData>();
 					dbconn.CreateTable<ScoreHistory>();
 				}
-				var dbPath = DependencyService.Get<IFileHelper>().GetLocalFilePath("LocalData.db3");
 			}
 			catch (Exception e)
 			{
@@ -206,7 +205,7 @@ namespace CardCounters
 		{
 			await SetData("round", "1");
 			await SetData("turns", "0");
-			await SetData("round1score", ""); ;
+			await SetData("round1score", "");
 			await SetData("round2score", "");
 			await SetData("round3score", "");
 			await SetData("nextAction", "");
@@ -556,7 +555,6 @@ namespace CardCounters
 
 			// Round 2 adds the first joker
 			int uniqueCardMax = 18;
-			string tempRound = await GetData("round");
 			if (round == 2)
 			{
 				uniqueCardMax = 17;
@@ -616,10 +614,7 @@ namespace CardCounters
 					if (index1 != index2)
 					{
 						string tempVal = gameCards[index1];
-						string tempVal2 = gameCards[index2];
-						gameCards[index1] = null;
-						gameCards[index2] = null;
-						gameCards[index1] = tempVal2;
+						gameCards[index1] = gameCards[index2];
 						gameCards[index2] = tempVal;
 					}
 			}
@@ -655,15 +650,11 @@ namespace CardCounters
                 
                 numCardsSelected++;
                 // handle the tap
-                String strEventArgs1 = "s=" + s.ToString() + ", e=" + e.ToString();
-
-                String strTappedSpace = "r=" + row.ToString() + ", column=" + column.ToString();
                 gTappedRow = row;
                 gTappedColumn = column;
                 // Grid children were added row by row, six per row, so child index = 6*row +
                 // column. The face-up labels are also the first 30 children of grid6x5.
                 gTappedSpaceInx = RCToSpaceNum(row,column) - 1;
-                string txtGTappedSpaceInx = "gTappedSpaceInx=" + gTappedSpaceInx.ToString();
 				if (gameCardsInPlay[gTappedSpaceInx] == false)
 					{
 						return;
@@ -933,9 +924,7 @@ namespace CardCounters
 
         private int RCToSpaceNum(int r, int c)
         {
-            int spaceNum = 0;
-            spaceNum = (r * 6) + c + 1;
-            return spaceNum;
+            return (r * 6) + c + 1;
         }
 
         /// <summary>
@@ -1613,9 +1602,8 @@ namespace CardCounters
 						{
 							if (actualValue > 0)
 							{
-								string txtHandValue = string.Empty;
-								txtHandValue = "This combination has a value of $" + actualValue.ToString() + ".  This will be added to your score.";
-								promptText = "You drew " + total.ToString() + ".  " + strMultiplier + txtHandValue;
+								string handValueText = "This combination has a value of $" + actualValue.ToString() + ".  This will be added to your score.";
+								promptText = "You drew " + total.ToString() + ".  " + strMultiplier + handValueText;
 							}
 							else
 							{
@@ -1657,9 +1645,6 @@ namespace CardCounters
 								await SetData("round3score", scoreForThisRound.ToString());
 								break;
 						}
-						string tempRound1Score = await GetData("round1score");   // debugging only
-						string tempRound2Score = await GetData("round2score");   // debugging only
-						string tempRound3Score = await GetData("round3score");   // debugging only
 						PlaySfx("nff-got-news-a.wav");
 						ShowEndOfRoundDialog();
 						break;
@@ -1760,7 +1745,7 @@ namespace CardCounters
 						float myScore = score;
 						float possibleScore = perfectScore;
 						// Float division; for example, a score of 3300 gives 80%.
-						float percentScore = 100.00f * (float)(myScore / possibleScore);
+						float percentScore = 100.00f * (myScore / possibleScore);
                         lblMsg2.Text = "You earned " + percentScore.ToString("##0") + "% of the possible chips.\nA perfect game is $" + perfectScore.ToString("#,##0") + " in chips.";
 						string remarks = string.Empty;
 						if (percentScore > 80.00f)
@@ -2107,10 +2092,9 @@ namespace CardCounters
 			}
 			// The next slot is handHistoryInx + 1; the screen is unlocked only while a slot
 			// remains.
-			int tempHandHistoryInx = handHistoryInx;
-			if (tempHandHistoryInx + 1 <= maxHandHistoryInx)
+			if (handHistoryInx + 1 <= maxHandHistoryInx)
 			{
-				txtMult.Text = handHistory[tempHandHistoryInx + 1].multiplier.ToString() + "X";
+				txtMult.Text = handHistory[handHistoryInx + 1].multiplier.ToString() + "X";
 				UnlockScreen();
 			}
 			else
