@@ -1126,22 +1126,22 @@ namespace CardCounters
 
 		private void UpdateHandHistoryInValidCountPopup()
 		{
-			int left8Margin = 30;
-			lblLine1.Margin = new Thickness(left8Margin, 0, 0, 0);
-			lblLine2.Margin = new Thickness(left8Margin, 0, 0, 0);
-			lblLine3.Margin = new Thickness(left8Margin, 0, 0, 0);
-			lblLine4.Margin = new Thickness(left8Margin, 0, 0, 0);
-			lblLine5.Margin = new Thickness(left8Margin, 0, 0, 0);
-			lblLine6.Margin = new Thickness(left8Margin, 0, 0, 0);
-			lblLine7.Margin = new Thickness(left8Margin, 0, 0, 0);
+			int leftMargin = 30;
+			lblLine1.Margin = new Thickness(leftMargin, 0, 0, 0);
+			lblLine2.Margin = new Thickness(leftMargin, 0, 0, 0);
+			lblLine3.Margin = new Thickness(leftMargin, 0, 0, 0);
+			lblLine4.Margin = new Thickness(leftMargin, 0, 0, 0);
+			lblLine5.Margin = new Thickness(leftMargin, 0, 0, 0);
+			lblLine6.Margin = new Thickness(leftMargin, 0, 0, 0);
+			lblLine7.Margin = new Thickness(leftMargin, 0, 0, 0);
 
-			lblPay1.Margin = new Thickness(left8Margin, 0, 0, 0);
-			lblPay2.Margin = new Thickness(left8Margin, 0, 0, 0);
-			lblPay3.Margin = new Thickness(left8Margin, 0, 0, 0);
-			lblPay4.Margin = new Thickness(left8Margin, 0, 0, 0);
-			lblPay5.Margin = new Thickness(left8Margin, 0, 0, 0);
-			lblPay6.Margin = new Thickness(left8Margin, 0, 0, 0);
-			lblPay7.Margin = new Thickness(left8Margin, 0, 0, 0);
+			lblPay1.Margin = new Thickness(leftMargin, 0, 0, 0);
+			lblPay2.Margin = new Thickness(leftMargin, 0, 0, 0);
+			lblPay3.Margin = new Thickness(leftMargin, 0, 0, 0);
+			lblPay4.Margin = new Thickness(leftMargin, 0, 0, 0);
+			lblPay5.Margin = new Thickness(leftMargin, 0, 0, 0);
+			lblPay6.Margin = new Thickness(leftMargin, 0, 0, 0);
+			lblPay7.Margin = new Thickness(leftMargin, 0, 0, 0);
 
 			string extraText = " - yet to play";
 			for (int inx = 0; inx < maxHandHistoryInx + 1; inx++)
@@ -1503,24 +1503,24 @@ namespace CardCounters
 					case 2:
 						if (turns <= turnsPerRound)
 						{
-							string busted = "Too Low: " + total.ToString();
-							string YouBusted = "You drew a " + total.ToString() + ", which has no value.\nThe cards go back.";
+							string tooLow = "Too Low: " + total.ToString();
+							string YouDrewTooLow = "You drew a " + total.ToString() + ", which has no value.\nThe cards go back.";
 							int msgHide = 1500;
 							if (turns == turnsPerRound) { msgHide = 4000; }
 							PlaySfx("nff-prompt.wav");
-							ShowTimedPopup(-1, busted, YouBusted, msgHide);
+							ShowTimedPopup(-1, tooLow, YouDrewTooLow, msgHide);
 							// Turn the cards face-down after giving user time
 							TurnCardsBackOver(1000, 1);
 							IssueFirstCardOrPleaseWaitMsg();
 						}
 						else
 						{
-							string busted = "Too Low: " + total.ToString();
-							string YouBusted = "You drew a " + total.ToString() + ", which has no value. You get 0 for this hand.";
+							string tooLow = "Too Low: " + total.ToString();
+							string YouDrewTooLow = "You drew a " + total.ToString() + ", which has no value. You get 0 for this hand.";
 							int msgHide = 1500;
 							if (turns == turnsPerRound) { msgHide = 4000; }
 							PlaySfx("nff-prompt.wav");
-							ShowTimedPopup(-1, busted, YouBusted, msgHide);
+							ShowTimedPopup(-1, tooLow, YouDrewTooLow, msgHide);
 							// Turn the cards face-down after giving user time
 							TurnCardsBackOver(1000, 2);
 							IssueFirstCardOrPleaseWaitMsg();
@@ -1552,8 +1552,8 @@ namespace CardCounters
 						// the 1-based number of the hand being scored. Hands 3 and 6 pay double
 						// and hand 7 pays triple, which matches the multipliers set in
 						// ResetHandHistory.
-						int tempHandHistoryInx = handHistoryInx + 2;
-						switch (tempHandHistoryInx)
+						int handNumber = handHistoryInx + 2;
+						switch (handNumber)
 						{
 							case 3:
 								multiplier = 2;
