@@ -680,7 +680,7 @@ namespace CardCounters
 				}
 				else
 				{
-					SetCustomFont("CardCountersVert", myLabel);
+					SetCustomFont(GlobalCardFontName, myLabel);
 				}
 
                 string tappedCard = gameCards[gTappedSpaceInx];
@@ -797,7 +797,7 @@ namespace CardCounters
 					{
 						txtExtraChatter = "Keep an eye on the Card Counters board to see what cards remain!";
 					}
-					if (turns == 17 && handHistoryInx < 6)
+					if (turns == 17 && handHistoryInx < maxHandHistoryInx)
 					{
 						txtExtraChatter = "Just a few more turns to get your 7 hands!";
 					}
@@ -805,7 +805,7 @@ namespace CardCounters
 					{
 						txtExtraChatter = "Going for DOUBLE chips now!";
 					} 
-					if (handHistoryInx == 6)
+					if (handHistoryInx == maxHandHistoryInx)
 					{
 						txtExtraChatter = "Last hand you're trying for, for TRIPLE chips!";
 					}
@@ -918,7 +918,7 @@ namespace CardCounters
             Label cardSpace = (Label)grid6x5.Children[spaceIndex];
             cardSpace.Text = gameCards[spaceNum];
             cardSpace.FontSize = cardFontSize;
-			SetCustomFont("CardCountersVert", cardSpace);
+			SetCustomFont(GlobalCardFontName, cardSpace);
             cardSpace.Style.Class = "StyleRedCardShowing";
 		}
 
@@ -1866,9 +1866,9 @@ namespace CardCounters
 			txtHandCard2.FontAttributes = FontAttributes.None;
 			txtHandCard3.FontAttributes = FontAttributes.None;
 			// Make the font look like a card
-			SetCustomFont("CardCountersVert", txtHandCard1);
-			SetCustomFont("CardCountersVert", txtHandCard2);
-			SetCustomFont("CardCountersVert", txtHandCard3);
+			SetCustomFont(GlobalCardFontName, txtHandCard1);
+			SetCustomFont(GlobalCardFontName, txtHandCard2);
+			SetCustomFont(GlobalCardFontName, txtHandCard3);
 
 			CheckForTurnsOverLimit();
 			if (recapOnly == true)
